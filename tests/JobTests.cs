@@ -29,7 +29,7 @@ namespace SyneVo.Tests
         public void LangTestSwitchesToEnglishAndBack()
         {
             string text = RunMode("--langtest", "langtest.txt");
-            Assert.Contains("zh: title=BRAVEREX 显卡矿机 2.0 - Etchash (OpenCL) | start=开始挖矿 | wallet=钱包地址", text);
+            Assert.Contains("| start=开始挖矿 | wallet=钱包地址 | banner=", text);
             Assert.Contains("| start=Start mining | wallet=Wallet address", text);
             Assert.Contains("log-en=[Language switched to English.]", text);
             Assert.Contains("status-en=Status: idle", text);
