@@ -52,9 +52,8 @@ namespace SyneVo.Tests
             using (MainForm f = Ui.Open())
             {
                 // A wallet without the expected prefix starts once the warning is answered Yes.
-                Ui.Get<TextBox>(f, "txtWallet").Text = "0xwallet";
                 Ui.Get<ComboBox>(f, "cmbPool").SelectedIndex = 1;
-                Assert.Equal(new string[] { "地址格式" }, Ui.Answering(DialogResult.Yes, delegate { Ui.Click(f, "btnStart"); }));
+                Assert.Equal(new string[] { "地址格式" }, Ui.StartWith(f, "0xwallet", DialogResult.Yes));
                 string user = "0xwallet." + Environment.MachineName;
                 Assert.True(Ui.WaitFor(delegate { return Ui.Log(f).Contains("stand-in miner: pool pool.miningpool.example:8889, user " + user); }), Ui.Log(f));
                 string command = File.ReadAllText(Path.Combine(Ui.BaseDir, "miner-last-command.txt"));

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using Xunit;
@@ -11,24 +10,18 @@ namespace SyneVo.Tests
     /// </summary>
     public class RuleTests
     {
-        static List<string> StartWith(MainForm f, string wallet, DialogResult answer)
-        {
-            Ui.Get<TextBox>(f, "txtWallet").Text = wallet;
-            return Ui.Answering(answer, delegate { Ui.Click(f, "btnStart"); });
-        }
-
         [Fact]
         public void WalletChecksStartNoMiner()
         {
             Ui.Clear("settings.ini", "miner-last-command.txt");
             using (MainForm f = Ui.Open())
             {
-                Assert.Equal(new string[] { "提示" }, StartWith(f, "  ", DialogResult.OK));
+                Assert.Equal(new string[] { "提示" }, Ui.StartWith(f, "  ", DialogResult.OK));
                 // Both start with the prefix, so only the character check can stop them.
-                Assert.Equal(new string[] { "地址格式" }, StartWith(f, "braverex1 a", DialogResult.OK));
-                Assert.Equal(new string[] { "地址格式" }, StartWith(f, "braverex1\"a", DialogResult.OK));
+                Assert.Equal(new string[] { "地址格式" }, Ui.StartWith(f, "braverex1 a", DialogResult.OK));
+                Assert.Equal(new string[] { "地址格式" }, Ui.StartWith(f, "braverex1\"a", DialogResult.OK));
                 // The prefix warning answered No starts nothing either.
-                Assert.Equal(new string[] { "地址格式" }, StartWith(f, "0xwallet", DialogResult.No));
+                Assert.Equal(new string[] { "地址格式" }, Ui.StartWith(f, "0xwallet", DialogResult.No));
                 Assert.Null(Ui.Get<object>(f, "miner"));
                 Assert.False(File.Exists(Path.Combine(Ui.BaseDir, "miner-last-command.txt")));
                 Assert.Equal("状态：未运行", Ui.Status(f));
@@ -47,7 +40,7 @@ namespace SyneVo.Tests
                 {
                     Ui.Click(f, "btnCheck");
                     Assert.Contains("找不到 braverex-gpu.exe", Ui.Log(f));
-                    Assert.Equal(new string[] { "错误" }, StartWith(f, "braverex1wallet", DialogResult.OK));
+                    Assert.Equal(new string[] { "错误" }, Ui.StartWith(f, "braverex1wallet", DialogResult.OK));
                     Assert.Null(Ui.Get<object>(f, "miner"));
                 }
                 MainForm.Main(new string[] { "--selftest" });

@@ -68,6 +68,15 @@ namespace SyneVo.Tests
         }
 
         /// <summary>
+        /// Clicks Start with this wallet, answering each message box, and returns their captions.
+        /// </summary>
+        public static List<string> StartWith(MainForm f, string wallet, DialogResult answer)
+        {
+            Get<TextBox>(f, "txtWallet").Text = wallet;
+            return Answering(answer, delegate { Click(f, "btnStart"); });
+        }
+
+        /// <summary>
         /// Starts mining with a wallet that passes every check, and returns the miner's process.
         /// </summary>
         public static Process Start(MainForm f)
