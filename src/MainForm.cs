@@ -424,8 +424,10 @@ namespace SyneVo
                 psi.RedirectStandardError = true;
                 using (Process p = Process.Start(psi))
                 {
+                    // stderr is read alongside stdout, so a full stderr pipe cannot block the listing.
+                    System.Threading.Tasks.Task<string> err = p.StandardError.ReadToEndAsync();
                     string o = p.StandardOutput.ReadToEnd();
-                    string eo = p.StandardError.ReadToEnd();
+                    string eo = err.Result;
                     // WaitForExit is bounded at 8 seconds; the output read above is logged whether
                     // or not the process has exited.
                     p.WaitForExit(8000);
@@ -601,8 +603,10 @@ namespace SyneVo
                 psi.RedirectStandardError = true;
                 using (Process p = Process.Start(psi))
                 {
+                    // stderr is read alongside stdout, so a full stderr pipe cannot block the listing.
+                    System.Threading.Tasks.Task<string> err = p.StandardError.ReadToEndAsync();
                     string o = p.StandardOutput.ReadToEnd();
-                    string eo = p.StandardError.ReadToEnd();
+                    string eo = err.Result;
                     // Waits at most 15 seconds after both streams have been read.
                     p.WaitForExit(15000);
                     sb.AppendLine("exit=" + p.ExitCode);

@@ -13,6 +13,10 @@ namespace MinerStandIn
             if (args.Length > 0 && args[0] == "--list-devices")
             {
                 Console.WriteLine("GPU 0: stand-in device (no OpenCL)");
+                // A listing may also warn on stderr; a test sets how many lines, to fill its pipe.
+                int warnings;
+                int.TryParse(Environment.GetEnvironmentVariable("MINER_STANDIN_WARNINGS"), out warnings);
+                for (int i = 1; i <= warnings; i++) Console.Error.WriteLine("stand-in warning " + i + ": no OpenCL platform");
                 return 0;
             }
             // The form passes --pool HOST:PORT --user USER --api-port N; each value follows its flag.

@@ -101,6 +101,18 @@ namespace SyneVo.Tests
         }
 
         /// <summary>
+        /// Runs the action on a thread of its own and returns whether it ended within 20 seconds,
+        /// so that a hang fails the test instead of stopping the run.
+        /// </summary>
+        public static bool Ends(ThreadStart action)
+        {
+            Thread thread = new Thread(action);
+            thread.IsBackground = true;
+            thread.Start();
+            return thread.Join(20000);
+        }
+
+        /// <summary>
         /// Runs the action and answers each message box that it shows, returning their captions.
         /// A box blocks this thread, so a timer on the same thread answers it from the box's loop.
         /// </summary>
