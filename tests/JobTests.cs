@@ -44,16 +44,8 @@ namespace SyneVo.Tests
             Assert.Contains("exit=0", text);
             Assert.Contains("stdout=GPU 0: stand-in device", text);
             // A listing that fills its stderr pipe before it closes stdout is still read to the end.
-            Environment.SetEnvironmentVariable("MINER_STANDIN_WARNINGS", "5000");
-            try
-            {
-                Assert.True(Ui.Ends(delegate { text = RunMode("--selftest", "selftest.txt"); }));
-                Assert.Contains("stand-in warning 5000: no OpenCL platform", text);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("MINER_STANDIN_WARNINGS", null);
-            }
+            Assert.True(Ui.EndsWithWarnings(5000, delegate { text = RunMode("--selftest", "selftest.txt"); }));
+            Assert.Contains("stand-in warning 5000: no OpenCL platform", text);
         }
 
         [Fact]
@@ -105,24 +97,16 @@ namespace SyneVo.Tests
                 Assert.Contains("GPU 0: stand-in device", Ui.Log(f));
             }
             // A listing that fills its stderr pipe before it closes stdout must not hang the form.
-            Environment.SetEnvironmentVariable("MINER_STANDIN_WARNINGS", "5000");
-            try
+            string log = "";
+            Assert.True(Ui.EndsWithWarnings(5000, delegate
             {
-                string log = "";
-                Assert.True(Ui.Ends(delegate
+                using (MainForm f = new MainForm())
                 {
-                    using (MainForm f = new MainForm())
-                    {
-                        Ui.Call(f, "BtnCheck_Click", null, EventArgs.Empty);
-                        log = Ui.Log(f);
-                    }
-                }));
-                Assert.Contains("stand-in warning 5000: no OpenCL platform", log);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("MINER_STANDIN_WARNINGS", null);
-            }
+                    Ui.Call(f, "BtnCheck_Click", null, EventArgs.Empty);
+                    log = Ui.Log(f);
+                }
+            }));
+            Assert.Contains("stand-in warning 5000: no OpenCL platform", log);
         }
 
         [Fact]

@@ -101,15 +101,24 @@ namespace SyneVo.Tests
         }
 
         /// <summary>
-        /// Runs the action on a thread of its own and returns whether it ended within 20 seconds,
-        /// so that a hang fails the test instead of stopping the run.
+        /// Runs the action while the stand-in's device listing writes this many lines to stderr.
+        /// The action runs on a thread of its own, so that a hang fails the test instead of
+        /// stopping the run; the result is whether it ended within 20 seconds.
         /// </summary>
-        public static bool Ends(ThreadStart action)
+        public static bool EndsWithWarnings(int warnings, ThreadStart action)
         {
-            Thread thread = new Thread(action);
-            thread.IsBackground = true;
-            thread.Start();
-            return thread.Join(20000);
+            Environment.SetEnvironmentVariable("MINER_STANDIN_WARNINGS", warnings.ToString());
+            try
+            {
+                Thread thread = new Thread(action);
+                thread.IsBackground = true;
+                thread.Start();
+                return thread.Join(20000);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MINER_STANDIN_WARNINGS", null);
+            }
         }
 
         /// <summary>
