@@ -425,14 +425,14 @@ namespace SyneVo
                 using (Process p = Process.Start(psi))
                 {
                     // stderr is read alongside stdout, so a full stderr pipe cannot block the listing.
-                    System.Threading.Tasks.Task<string> err = p.StandardError.ReadToEndAsync();
-                    string o = p.StandardOutput.ReadToEnd();
-                    string eo = err.Result;
+                    System.Threading.Tasks.Task<string> stderrRead = p.StandardError.ReadToEndAsync();
+                    string stdout = p.StandardOutput.ReadToEnd();
+                    string stderr = stderrRead.Result;
                     // WaitForExit is bounded at 8 seconds; the output read above is logged whether
                     // or not the process has exited.
                     p.WaitForExit(8000);
-                    if (o.Length > 0) AppendLog(o.TrimEnd());
-                    if (eo.Length > 0) AppendLog(eo.TrimEnd());
+                    if (stdout.Length > 0) AppendLog(stdout.TrimEnd());
+                    if (stderr.Length > 0) AppendLog(stderr.TrimEnd());
                 }
             }
             catch (Exception ex)
@@ -604,14 +604,14 @@ namespace SyneVo
                 using (Process p = Process.Start(psi))
                 {
                     // stderr is read alongside stdout, so a full stderr pipe cannot block the listing.
-                    System.Threading.Tasks.Task<string> err = p.StandardError.ReadToEndAsync();
-                    string o = p.StandardOutput.ReadToEnd();
-                    string eo = err.Result;
+                    System.Threading.Tasks.Task<string> stderrRead = p.StandardError.ReadToEndAsync();
+                    string stdout = p.StandardOutput.ReadToEnd();
+                    string stderr = stderrRead.Result;
                     // Waits at most 15 seconds after both streams have been read.
                     p.WaitForExit(15000);
                     sb.AppendLine("exit=" + p.ExitCode);
-                    sb.AppendLine("stdout=" + o.Trim());
-                    sb.AppendLine("stderr=" + eo.Trim());
+                    sb.AppendLine("stdout=" + stdout.Trim());
+                    sb.AppendLine("stderr=" + stderr.Trim());
                 }
             }
             catch (Exception ex)
