@@ -12,23 +12,16 @@ namespace SyneVo.Tests
     /// </summary>
     public class JobTests
     {
-        static string RunMode(string mode, string file)
-        {
-            Ui.Clear(file, "settings.ini");
-            MainForm.Main(new string[] { mode });
-            return File.ReadAllText(Path.Combine(Ui.BaseDir, file));
-        }
-
         [Fact]
         public void UiCheckBuildsTheForm()
         {
-            Assert.Equal("ui ok", RunMode("--uicheck", "uicheck.txt"));
+            Assert.Equal("ui ok", Ui.RunMode("--uicheck", "uicheck.txt"));
         }
 
         [Fact]
         public void LangTestSwitchesToEnglishAndBack()
         {
-            string text = RunMode("--langtest", "langtest.txt");
+            string text = Ui.RunMode("--langtest", "langtest.txt");
             Assert.Contains("| start=开始挖矿 | wallet=钱包地址 | banner=", text);
             Assert.Contains("| start=Start mining | wallet=Wallet address", text);
             Assert.Contains("log-en=[Language switched to English.]", text);
@@ -39,12 +32,12 @@ namespace SyneVo.Tests
         [Fact]
         public void SelfTestRecordsTheDeviceListing()
         {
-            string text = RunMode("--selftest", "selftest.txt");
+            string text = Ui.RunMode("--selftest", "selftest.txt");
             Assert.Contains("braverex-gpu.exe exists=True", text);
             Assert.Contains("exit=0", text);
             Assert.Contains("stdout=GPU 0: stand-in device", text);
             // A listing that fills its stderr pipe before it closes stdout is still read to the end.
-            Assert.True(Ui.EndsWithWarnings(5000, delegate { text = RunMode("--selftest", "selftest.txt"); }));
+            Assert.True(Ui.EndsWithWarnings(5000, delegate { text = Ui.RunMode("--selftest", "selftest.txt"); }));
             Assert.Contains("stand-in warning 5000: no OpenCL platform", text);
         }
 

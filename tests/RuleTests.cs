@@ -31,7 +31,7 @@ namespace SyneVo.Tests
         [Fact]
         public void MissingMinerIsReported()
         {
-            Ui.Clear("settings.ini", "selftest.txt");
+            Ui.Clear("settings.ini");
             string exe = Path.Combine(Ui.BaseDir, "braverex-gpu.exe");
             File.Move(exe, exe + ".away");
             try
@@ -43,8 +43,7 @@ namespace SyneVo.Tests
                     Assert.Equal(new string[] { "错误" }, Ui.StartWith(f, "braverex1wallet", DialogResult.OK));
                     Assert.Null(Ui.Get<object>(f, "miner"));
                 }
-                MainForm.Main(new string[] { "--selftest" });
-                string text = File.ReadAllText(Path.Combine(Ui.BaseDir, "selftest.txt"));
+                string text = Ui.RunMode("--selftest", "selftest.txt");
                 Assert.Contains("braverex-gpu.exe exists=False", text);
                 Assert.Contains("error=", text);
             }

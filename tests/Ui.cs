@@ -52,6 +52,16 @@ namespace SyneVo.Tests
         }
 
         /// <summary>
+        /// Runs the program in a headless mode and returns the file that the mode writes.
+        /// </summary>
+        public static string RunMode(string mode, string file)
+        {
+            Clear(file, "settings.ini");
+            MainForm.Main(new string[] { mode });
+            return File.ReadAllText(Path.Combine(BaseDir, file));
+        }
+
+        /// <summary>
         /// Shows a new form, as Application.Run does, so its handle exists and Click works.
         /// </summary>
         public static MainForm Open()
